@@ -1,0 +1,39 @@
+using System;
+using GalleryApp.ViewModels;
+using GalleryLib.Models.Assets;
+using Xamarin.Forms;
+
+namespace GalleryApp
+{
+    public class AssetDataTemplateSelector : DataTemplateSelector
+    {
+        public AssetDataTemplateSelector()
+        {
+        }
+
+        public DataTemplate ImageTemplate { get; set; }
+        public DataTemplate SvgTemplate { get; set; }
+        public DataTemplate AudioTemplate { get; set; }
+        public DataTemplate VideoTemplate { get; set; }
+
+        protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
+        {
+            var vm = (IAsset)item;
+            switch (vm.Type)
+            {
+                case AssetType.Image:
+                    return ImageTemplate;
+                case AssetType.Svg:
+                    return SvgTemplate;
+                case AssetType.Video:
+                    return VideoTemplate;
+                case AssetType.Audio:
+                    return AudioTemplate;
+                case AssetType.Cryptokitty:
+                    throw new Exception();
+                default:
+                    throw new Exception();
+            }
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace GalleryApp.Styles
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class LightTheme : ResourceDictionary
+    {
+        public LightTheme()
+        {
+            InitializeComponent();
+        }
+    }
+}

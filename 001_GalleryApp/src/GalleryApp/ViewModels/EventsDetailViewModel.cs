@@ -1,0 +1,36 @@
+using GalleryApp.ViewModels;
+using GalleryLib.Models;
+using System.Collections.ObjectModel;
+using System.Globalization;
+
+namespace GalleryApp.ViewModels
+{
+    public class EventsDetailViewModel : BaseViewModel
+    {
+        public ObservableCollection<Event> Events { get; set; } = new ObservableCollection<Event>();
+
+        public EventsDetailViewModel(GalleryLib.Models.Assets.IAsset asset = null)
+        {
+            Title = "Events";
+
+            System.Threading.Tasks.Task t = System.Threading.Tasks.Task.Run(() =>
+            {
+                GetEventsInBGAsync(asset.AssetContract.Address, asset.TokenId);
+            }
+            );
+        }
+
+        protected async void GetEventsInBGAsync(string address, string tokenId)
+        {
+            var results = await App.OpenSeaService.GetEventsAsync(address, tokenId);
+
+            var count = 1;
+            foreach (var item in results.Events)
+            {
+                item.EventNumber = count++;
+                item.EventType = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(item.EventType);
+                Events.Add(item);
+            }
+        }
+    }
+}

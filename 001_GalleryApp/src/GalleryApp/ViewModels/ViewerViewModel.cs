@@ -1,0 +1,17 @@
+using GalleryLib.Models.Assets;
+using Xamarin.CommunityToolkit.Helpers;
+
+namespace GalleryApp.ViewModels
+{
+    public class ViewerViewModel : BaseViewModel
+    {
+        public IAsset Asset { get; set; }
+
+        public ViewerViewModel(IAsset asset)
+        {
+            Title = "Viewer";
+
+            Asset = asset;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Xamarin.CommunityToolkit;
+using Xamarin.CommunityToolkit.Helpers;
+
+namespace GalleryApp.Styles
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DarkTheme : ResourceDictionary
+    {
+        public DarkTheme()
+        {
+            InitializeComponent();
+        }
+    }
+}

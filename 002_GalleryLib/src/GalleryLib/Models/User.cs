@@ -1,0 +1,7 @@
+namespace GalleryLib.Models
+{
+    public class User
+    {
+        public string UserName { get; set; }
+    }
+}

@@ -23,13 +23,13 @@ namespace GalleryApp
             {
                 case AssetType.Image:
                     return ImageTemplate;
-                case AssetType.Svg:
+                case AssetType.SVG:
                     return SvgTemplate;
                 case AssetType.Video:
                     return VideoTemplate;
                 case AssetType.Audio:
                     return AudioTemplate;
-                case AssetType.Cryptokitty:
+                case AssetType.Cryptokitties:
                     throw new Exception();
                 default:
                     throw new Exception();

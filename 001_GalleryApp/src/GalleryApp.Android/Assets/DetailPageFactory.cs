@@ -2,7 +2,6 @@ using System;
 using GalleryApp.ViewModels;
 using GalleryApp.Views.DetailPages;
 using GalleryLib.Models.Assets;
-using GalleryLib.Resources.DefaulAssets;
 using Xamarin.Forms;
 
 namespace GalleryApp

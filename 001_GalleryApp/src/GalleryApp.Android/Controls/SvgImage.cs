@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using GalleryApp.Resources.Resources;
 using SkiaSharp;
 using SkiaSharp.Extended.Svg;
 using SkiaSharp.Views.Forms;

@@ -2,12 +2,14 @@ using GalleryApp.ViewModels;
 using GalleryLib.Models;
 using System.Collections.ObjectModel;
 using System.Globalization;
+using Xamarin.Forms;
 
 namespace GalleryApp.ViewModels
 {
     public class EventsDetailViewModel : BaseViewModel
     {
         public ObservableCollection<Event> Events { get; set; } = new ObservableCollection<Event>();
+        public Command LoadItemsCommand { get; set; }
 
         public EventsDetailViewModel(GalleryLib.Models.Assets.IAsset asset = null)
         {
@@ -18,6 +20,13 @@ namespace GalleryApp.ViewModels
                 GetEventsInBGAsync(asset.AssetContract.Address, asset.TokenId);
             }
             );
+
+            LoadItemsCommand = new Command(() =>
+            {
+                IsBusy = true;
+                Events.Clear();
+                GetEventsInBGAsync(asset.AssetContract.Address, asset.TokenId);
+            });
         }
 
         protected async void GetEventsInBGAsync(string address, string tokenId)
@@ -31,6 +40,7 @@ namespace GalleryApp.ViewModels
                 item.EventType = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(item.EventType);
                 Events.Add(item);
             }
+            IsBusy = false;
         }
     }
 }

@@ -1,10 +1,7 @@
-using GalleryApp.Models;
 using GalleryApp.Views;
 using GalleryLib.Models;
 using GalleryLib.Models.Assets;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.Helpers;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 
 namespace GalleryApp.ViewModels

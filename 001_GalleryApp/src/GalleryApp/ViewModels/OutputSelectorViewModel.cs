@@ -1,6 +1,5 @@
 using GalleryLib.Models;
 using System.Collections.ObjectModel;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 
 using GoogleCast;

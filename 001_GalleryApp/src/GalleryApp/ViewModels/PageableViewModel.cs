@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using Amporis.Xamarin.Forms.ColorPicker.Models;
 using GalleryLib.Models;
 using GalleryLib.Models.Assets;
 using GalleryLib.Services;
@@ -7,7 +6,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 
 namespace GalleryApp.ViewModels

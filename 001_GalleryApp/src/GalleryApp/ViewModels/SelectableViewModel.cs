@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using Amporis.Xamarin.Forms.ColorPicker.Models;
 using GalleryLib.Models;
 using GalleryLib.Models.Assets;
 using GalleryLib.Services;
@@ -7,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

@@ -1,5 +1,4 @@
 using System;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Essentials;
 
 namespace GalleryApp.ViewModels

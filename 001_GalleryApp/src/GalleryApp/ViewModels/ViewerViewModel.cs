@@ -1,5 +1,4 @@
 using GalleryLib.Models.Assets;
-using Xamarin.CommunityToolkit.Helpers;
 
 namespace GalleryApp.ViewModels
 {

@@ -1,13 +1,10 @@
 using FFImageLoading.Forms;
-using GalleryApp.DependencyServices;
 using GalleryApp.ViewModels;
 using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
-using GalleryApp.Views.EditViews;
 using GalleryLib.Models.Assets;
-using GalleryLib.Models.Records;
 using Xamarin.Forms.Xaml;
 using NLog;
 

@@ -15,6 +15,7 @@ namespace GalleryLib.Services
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
         private HttpClient Client = new HttpClient();
         private AssetCache DataCache = new AssetCache();
+        public static string ApiUrl { get; set; } = "https://public.api.cryptokitties.co/v1/";
         #endregion
         #region Constants
         public const int ItemsPerPage = 20;
@@ -41,11 +42,12 @@ namespace GalleryLib.Services
             }
             else
             {
-                var uri = new Uri("https://public.api.cryptokitties.co/v1/kitties/" + (id ?? ""));
+                var uri = new Uri(ApiUrl + "kitties/" + (id ?? ""));
                 var result = await Client.GetStringAsync(uri);
                 Logger.Info(result);
                 resultObject = JsonConvert.DeserializeObject<AssetsResult>(result);
-                cryptokitty = new CryptokittiesAsset();
+                var a = resultObject.Assets[0];
+                cryptokitty = new CryptokittiesAsset() { AssetContract = a.AssetContract, Name = a.Name, Description = a.Description, ImageUrl = a.ImageUrl, ImageOriginalUrl = a.ImageOriginalUrl, ImageThumbnailUrl = a.ImageThumbnailUrl, Traits = a.Traits, TokenId = a.TokenId };
                 Console.WriteLine(cryptokitty.TokenId + "-" + cryptokitty.AssetContract.Address + "-" + cryptokitty.Name);
                 DataCache.Add(cacheKey, cryptokitty);
             }

@@ -18,6 +18,7 @@ namespace GalleryLib.Services
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
         private HttpClient Client = new HttpClient();
         private AssetArrayCache DataCache = new AssetArrayCache();
+        public static string ApiUrl { get; set; } = "https://api.opensea.io/api/v1/";
         #endregion
         #region Constants
         public const int ItemsPerPage = 20;
@@ -49,7 +50,7 @@ namespace GalleryLib.Services
         {
             DataCache.Clear(ethKey);
         }
-        public async Task<List<IAsset>> GetAssets(Source source, int pageNumber, SortDirection sortDirection)
+        public async Task<List<IAsset>> GetAssets(Source source, int pageNumber, SortDirection sortDirection = SortDirection.Descending)
         {
             string paramString = "";
             string ownerParameter = "";
@@ -97,7 +98,7 @@ namespace GalleryLib.Services
                 else
                 {
                     var parms = $"{ownerParameter}{paramString}{limitString}limit={ItemsPerPage}&order_direction={sortString}";
-                    var uri = new Uri("https://api.opensea.io/api/v1/assets?" + parms);
+                    var uri = new Uri(ApiUrl + "assets?" + parms);
                     var result = await Client.GetStringAsync(uri);
                     Logger.Info(result);
                     resultObject = JsonConvert.DeserializeObject<AssetsResult>(result);
@@ -246,7 +247,7 @@ namespace GalleryLib.Services
         #endregion
         public async Task<EventsResult> GetEventsAsync(string assetContract, string tokenId)
         {
-            string parameters = $@"https://api.opensea.io/api/v1/events?asset_contract_address={assetContract}&token_id={tokenId}";
+            string parameters = $@"{ApiUrl}events?asset_contract_address={assetContract}&token_id={tokenId}";
             var result = await Client.GetStringAsync(parameters);
             return JsonConvert.DeserializeObject<EventsResult>(result);
         }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Amporis.Xamarin.Forms.ColorPicker;
 using GalleryApp.ViewModels;
-using GalleryApp.Models;
 using NLog;
 using Xamarin.Essentials;
 using Xamarin.Forms;

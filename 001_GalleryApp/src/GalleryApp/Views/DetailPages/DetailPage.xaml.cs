@@ -5,7 +5,6 @@ namespace GalleryApp.Views.DetailPages
     using NLog;
     using System;
     using Xamarin.Forms;
-    using static Xamarin.Forms.Internals.Profile;
 
     public partial class DetailPage : ChromecastablePage
     {

@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.CommunityToolkit;
-using Xamarin.CommunityToolkit.Helpers;
 
 namespace GalleryApp.Styles
 {

@@ -9,7 +9,7 @@ namespace GalleryLib.Models
 {
     public class NewsFeed
     {
-        private string RSSFeedUrl = "https://news.google.com/rss/search?q=opensea+nft";
+        public static string RSSFeedUrl { get; set; } = "https://news.google.com/rss/search?q=opensea+nft";
 
         public List<SyndicationItem> NewsItems { get; set; } = new List<SyndicationItem>();
 

@@ -1,13 +1,11 @@
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Microsoft.AppCenter.Analytics;
-using Plugin.MtAdmob;
-using GalleryLib.Service;
+using GalleryLib.Services;
 using GalleryApp.ViewModels;
 using GalleryLib.Models;
 using NLog;
 using GalleryApp.Views;
-using GalleryApp.Models;
 
 namespace GalleryApp.Views
 {

@@ -49,7 +49,7 @@ namespace GalleryApp.Views
 				Preferences.Set("UserAddress", userAddress);
 				App.MySource.EthKey = userAddress;
 
-				await Shell.Current.Navigation.PopAsync();
+				await Shell.Current.Navigation.PopModalAsync();
 				Shell.Current.FlyoutIsPresented = false;
 				Shell.Current.CurrentItem =(ShellItem)Shell.Current.Items[0].Items[0];
 				somethingChanged = false;

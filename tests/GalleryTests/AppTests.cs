@@ -1,4 +1,9 @@
+using GalleryApp;
 using GalleryApp.Views;
+using GalleryApp.Views.DetailPages;
+using GalleryLib.Models;
+using GalleryLib.Models.Assets;
+using System;
 using System.Linq;
 using Xamarin.Forms;
 using Xunit;
@@ -24,6 +29,30 @@ namespace GalleryTests
             harness.App.RequestedTheme = OSAppTheme.Dark;
 
             Assert.Equal(Color.Black, shell.BackgroundColor);
+        }
+
+        [Fact]
+        public void TemplatesAndDetailPagesFollowTheAssetKind()
+        {
+            using var harness = new AppHarness();
+            var resources = harness.App.Resources;
+            var selector = (DataTemplateSelector)resources["assetDataTemplateSelector"];
+            T Asset<T>() where T : BaseAsset, new() => new T { Name = typeof(T).Name, TokenId = "1", AssetContract = new AssetContract { Address = "0x1" } };
+            var kitty = Asset<CryptokittiesAsset>();
+            kitty.EyeColour = "coral";
+
+            Assert.Same(resources["imageBorderTemplate"], selector.SelectTemplate(Asset<ImageAsset>(), null));
+            Assert.Same(resources["svgBorderTemplate"], selector.SelectTemplate(Asset<SvgAsset>(), null));
+            Assert.Same(resources["audioBorderTemplate"], selector.SelectTemplate(Asset<AudioAsset>(), null));
+            Assert.Same(resources["videoBorderTemplate"], selector.SelectTemplate(Asset<VideoAsset>(), null));
+            Assert.Same(resources["imageBorderTemplate"], selector.SelectTemplate(kitty, null));
+
+            Assert.IsType<ImageDetailPage>(DetailPageFactory.GetPageForAsset(Asset<ImageAsset>()));
+            Assert.IsType<SvgDetailPage>(DetailPageFactory.GetPageForAsset(Asset<SvgAsset>()));
+            Assert.IsType<AudioDetailPage>(DetailPageFactory.GetPageForAsset(Asset<AudioAsset>()));
+            Assert.IsType<VideoDetailPage>(DetailPageFactory.GetPageForAsset(Asset<VideoAsset>()));
+            Assert.IsType<CryptokittiesDetailPage>(DetailPageFactory.GetPageForAsset(kitty));
+            Assert.Throws<Exception>(() => DetailPageFactory.GetPageForAsset(null));
         }
     }
 }

@@ -55,6 +55,22 @@ namespace GalleryTests
             Assert.Equal(new[] { "Error: You must specify an Ethereum address", "Error: We do not currently support .eth style addresses" }, harness.Alerts.Where(a => a.StartsWith("Error")));
             Assert.Same(settings, harness.Shown);
 
+            Assert.Contains(All<Label>(settings), l => l.Text == "1.0.0");
+            Assert.Contains(All<Label>(settings), l => l.Text == "1");
+            string media = Fixture.BaseUrl + "/media/night-pier.jpg";
+            int Loads() => StandInServer.Requests.Count(r => r.StartsWith("/media/night-pier.jpg"));
+            int before = Loads();
+            var first = new FFImageLoading.Forms.CachedImage();
+            bool loaded = false;
+            first.Success += (s, e) => loaded = true;
+            first.Source = media;
+            Assert.True(Until(() => loaded));
+            new FFImageLoading.Forms.CachedImage().Source = media;
+            Assert.Equal(before + 1, Loads());
+            Button(settings, "Clear Cache").SendClicked();
+            new FFImageLoading.Forms.CachedImage().Source = media;
+            Assert.True(Until(() => Loads() == before + 2));
+
             Button(settings, "View Sample Collection").SendClicked();
             Assert.Equal(ServerFixture.SampleAddress, address.Text);
             done.Activate();

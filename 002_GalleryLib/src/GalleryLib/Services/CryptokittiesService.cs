@@ -47,7 +47,17 @@ namespace GalleryLib.Services
                 Logger.Info(result);
                 resultObject = JsonConvert.DeserializeObject<AssetsResult>(result);
                 var a = resultObject.Assets[0];
-                cryptokitty = new CryptokittiesAsset() { AssetContract = a.AssetContract, Name = a.Name, Description = a.Description, ImageUrl = a.ImageUrl, ImageOriginalUrl = a.ImageOriginalUrl, ImageThumbnailUrl = a.ImageThumbnailUrl, Traits = a.Traits, TokenId = a.TokenId };
+                cryptokitty = new CryptokittiesAsset()
+                {
+                    AssetContract = a.AssetContract,
+                    Name = a.Name,
+                    Description = a.Description,
+                    ImageUrl = a.ImageUrl,
+                    ImageOriginalUrl = a.ImageOriginalUrl,
+                    ImageThumbnailUrl = a.ImageThumbnailUrl,
+                    Traits = a.Traits,
+                    TokenId = a.TokenId,
+                };
                 Console.WriteLine(cryptokitty.TokenId + "-" + cryptokitty.AssetContract.Address + "-" + cryptokitty.Name);
                 DataCache.Add(cacheKey, cryptokitty);
             }

@@ -110,7 +110,7 @@ namespace GalleryTests
             {
                 ServerFixture.PointLibraryAt(StandInServer.BaseUrl(keyed));
                 refresh.IsRefreshing = true;
-                Assert.True(Until(() => harness.Alerts.Any(a => a.StartsWith("Error: Trouble contacting OpenSea"))));
+                Assert.True(Until(() => harness.Alerts.Any(a => a.StartsWith("Error: Trouble contacting OpenSea")) && !refresh.IsRefreshing));
                 ServerFixture.PointLibraryAt("http://127.0.0.1:1");
                 refresh.IsRefreshing = true;
                 Assert.True(Until(() => harness.Alerts.Any(a => a.StartsWith("Error: Internet not available"))));

@@ -90,14 +90,6 @@ namespace Xamarin.Forms
                 old.Detach();
         }
 
-        public bool IsSet(BindableProperty property)
-        {
-            lock (values)
-            {
-                return values.ContainsKey(property);
-            }
-        }
-
         internal virtual void ClearDynamic(BindableProperty property)
         {
         }
@@ -438,7 +430,7 @@ namespace Xamarin.Forms
         }
     }
 
-    public class ResourceDictionary : IEnumerable<KeyValuePair<string, object>>
+    public class ResourceDictionary
     {
         readonly Dictionary<string, object> items = new Dictionary<string, object>();
         readonly ObservableCollection<ResourceDictionary> merged = new ObservableCollection<ResourceDictionary>();
@@ -460,8 +452,6 @@ namespace Xamarin.Forms
             }
         }
 
-        public int Count => items.Count;
-
         public void Add(string key, object value)
         {
             this[key] = value;
@@ -477,8 +467,6 @@ namespace Xamarin.Forms
             merged.Add(mergedResourceDictionary);
         }
 
-        public bool ContainsKey(string key) => items.ContainsKey(key);
-
         public bool TryGetValue(string key, out object value)
         {
             if (items.TryGetValue(key, out value))
@@ -490,10 +478,6 @@ namespace Xamarin.Forms
             }
             return false;
         }
-
-        public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => items.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     [ContentProperty(nameof(Setters))]
@@ -535,10 +519,6 @@ namespace Xamarin.Forms
     public static class VisualStateManager
     {
         public static readonly BindableProperty VisualStateGroupsProperty = BindableProperty.CreateAttached("VisualStateGroups", typeof(VisualStateGroupList), typeof(VisualStateManager), null);
-
-        public static VisualStateGroupList GetVisualStateGroups(VisualElement visualElement) => (VisualStateGroupList)visualElement.GetValue(VisualStateGroupsProperty);
-
-        public static void SetVisualStateGroups(VisualElement visualElement, VisualStateGroupList value) => visualElement.SetValue(VisualStateGroupsProperty, value);
     }
 
     public class VisualStateGroupList : List<VisualStateGroup>

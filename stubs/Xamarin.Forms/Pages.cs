@@ -193,7 +193,6 @@ namespace Xamarin.Forms
         public Color BarBackgroundColor { get => (Color)GetValue(BarBackgroundColorProperty); set => SetValue(BarBackgroundColorProperty, value); }
         public Color BarTextColor { get => (Color)GetValue(BarTextColorProperty); set => SetValue(BarTextColorProperty, value); }
         public Page CurrentPage => pages.Stack.LastOrDefault();
-        public Page RootPage => pages.Stack.FirstOrDefault();
 
         internal override INavigation ChildNavigation => pages;
 

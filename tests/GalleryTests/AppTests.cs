@@ -29,6 +29,7 @@ namespace GalleryTests
             harness.App.RequestedTheme = OSAppTheme.Dark;
 
             Assert.Equal(Color.Black, shell.BackgroundColor);
+            Assert.Null(((Shell)new App().MainPage).Items[0].Items[0].Items[0].Content);
         }
 
         [Fact]

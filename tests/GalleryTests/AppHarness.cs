@@ -34,6 +34,7 @@ namespace GalleryTests
                 return Task.FromResult(Answer);
             };
             Xamarin.Essentials.Platform.Requested += Requests.Add;
+            Acr.UserDialogs.UserDialogs.Loading = title => Loading = title;
             App = new App();
             App.SendStart();
         }
@@ -42,6 +43,7 @@ namespace GalleryTests
         public List<string> Alerts { get; } = new List<string>();
         public List<string> Requests { get; } = new List<string>();
         public bool Answer { get; set; } = true;
+        public string Loading { get; private set; }
         public Page Shown => App.ShownPage;
 
         /// <summary>Waits (up to five seconds) for the app's async work to make the condition true.</summary>

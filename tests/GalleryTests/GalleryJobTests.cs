@@ -72,6 +72,7 @@ namespace GalleryTests
             string name = "Gallery " + Guid.NewGuid();
             await App.DataService.SaveGallery(new Gallery { Name = "Zz " + name });
             var shell = (Shell)harness.App.MainPage;
+            Assert.True(Until(() => harness.Loading == null));
             shell.CurrentItem = shell.Items[0].Items[1];
             var galleries = Assert.IsType<GalleriesPage>(harness.Shown);
             galleries.ToolbarItems.Single(t => t.Text == "New").Activate();
@@ -84,9 +85,16 @@ namespace GalleryTests
             Find<Entry>(edit).Text = name;
             save.Activate();
             Assert.Equal(new[] { "Error: Name cannot be empty", "Error: Select at least one asset" }, harness.Alerts.Where(a => a.StartsWith("Error")));
-            assets.SelectedItems.Add(Item(assets, a => ((IAsset)a).Name == "Tide Pools").BindingContext);
+            Item(assets, a => ((IAsset)a).Name == "Tide Pools");
+            Assert.True(Until(() => harness.Loading == null));
             Button(edit, "Next").SendClicked();
+            Assert.True(Until(() => harness.Loading == null));
             assets.SelectedItems.Add(Item(assets, a => ((IAsset)a).Name == "Night Pier").BindingContext);
+            assets.SelectedItems.Add(Item(assets, a => ((IAsset)a).Name == "Harbour Dawn").BindingContext);
+            Button(edit, "Prev").SendClicked();
+            Assert.True(Until(() => harness.Loading == null));
+            assets.SelectedItems.Add(Item(assets, a => ((IAsset)a).Name == "Tide Pools").BindingContext);
+            Assert.Equal(new[] { "Harbour Dawn", "Night Pier", "Tide Pools" }, assets.SelectedItems.Select(a => ((IAsset)a).Name).OrderBy(n => n));
             var blue = Color.FromHex("#FF336699");
             ColorPickerDialog.Ask = (title, colour) => Task.FromResult<Color?>(blue);
             try
@@ -106,21 +114,23 @@ namespace GalleryTests
             var names = list.RealizedItems.Select(i => ((Gallery)i.BindingContext).Name).ToList();
             Assert.Equal(names.OrderBy(n => n, StringComparer.Ordinal), names);
             Assert.Equal(blue, (await App.DataService.GetGallery(gallery.Id)).BackgroundColor);
-            Assert.Equal(new[] { "6", "8" }, (await App.DataService.GetGalleryAssets(gallery.Id)).Select(a => a.AssetId).OrderBy(i => i));
+            var saved = await App.DataService.GetGalleryAssets(gallery.Id);
+            Assert.Equal(new[] { "1", "6", "8" }, saved.Select(a => a.AssetId).OrderBy(i => i));
+            Assert.Single(saved.Select(a => a.AssetContractAddresses).Distinct());
 
             list.SelectedItem = gallery;
             Assert.True(Until(() => harness.Shown is CustomGalleryPage));
             var carousel = Find<CarouselView>(harness.Shown);
             Assert.Equal(name, harness.Shown.Title);
-            Assert.Equal(new[] { "Night Pier", "Tide Pools" }, carousel.RealizedItems.Select(i => ((IAsset)i.BindingContext).Name).OrderBy(n => n));
-            Assert.Equal(new[] { false, false }, All<Label>(carousel).Select(l => l.IsVisible));
+            Assert.Equal(new[] { "Harbour Dawn", "Night Pier", "Tide Pools" }, carousel.RealizedItems.Select(i => ((IAsset)i.BindingContext).Name).OrderBy(n => n));
+            Assert.Equal(new[] { false, false, false }, All<Label>(carousel).Select(l => l.IsVisible));
             await harness.Shown.Navigation.PopAsync();
 
             Button(item, "Edit").SendClicked();
             Assert.True(Until(() => harness.Shown is EditGalleryPage));
             var again = Find<CollectionView>(Assert.IsType<EditGalleryPage>(harness.Shown));
-            Assert.True(Until(() => again.SelectedItems.Count == 1));
-            Assert.Equal("Tide Pools", ((IAsset)again.SelectedItems[0]).Name);
+            Assert.True(Until(() => again.SelectedItems.Count > 0));
+            Assert.Equal(new[] { "Tide Pools" }, again.SelectedItems.Select(a => ((IAsset)a).Name));
             await harness.Shown.Navigation.PopAsync();
 
             harness.Answer = false;

@@ -26,7 +26,7 @@ namespace GalleryApp.ViewModels
         {
             var visibleIds = GetSelectedAndVisibleIds();
 
-            foreach (var a in Assets.Where((a) => visibleIds.Contains(a.TokenId)).ToList())
+            foreach (var a in Assets.Where((a) => visibleIds.Contains(a.AssetContract.Address + "/" + a.TokenId)).ToList())
             {
                 SelectedAssets.Add(a);
             }
@@ -40,7 +40,7 @@ namespace GalleryApp.ViewModels
 
             foreach (var asset in currentSelection)
             {
-                var id = (asset as BaseAsset).TokenId;
+                var id = (asset as BaseAsset).AssetContract.Address + "/" + (asset as BaseAsset).TokenId;
 
                 if (!SelectedIds.Contains(id))
                     SelectedIds.Add(id);
@@ -50,7 +50,7 @@ namespace GalleryApp.ViewModels
 
         private List<string> GetSelectedAndVisibleIds()
         {
-            return Assets.Select((a) => a.TokenId).ToList().Where((a) => SelectedIds.Contains(a)).ToList();
+            return Assets.Select((a) => a.AssetContract.Address + "/" + a.TokenId).ToList().Where((a) => SelectedIds.Contains(a)).ToList();
         }
     }
 }

@@ -75,7 +75,7 @@ namespace GalleryApp.Views
 
             var vm = new EditGalleryViewModel {
                 Gallery = gallery,
-                SelectedIds = assets.Select(i => i.AssetId).ToList()
+                SelectedIds = assets.Select(i => i.AssetContractAddresses + "/" + i.AssetId).ToList()
             };
 
             EditGalleryPage = new EditGalleryPage(vm);

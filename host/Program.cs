@@ -80,6 +80,7 @@ public sealed class Host
         LogManager.ReconfigExistingLoggers();
         screen.WriteLine($"NFT Gallery in the text host (stand-in server at {baseUrl}). {Help}");
         Do(() => app.SendStart());
+        Do(() => App.CheckAndRequestStorageWritePermission());
         bool show = true;
         while (true)
         {
@@ -148,7 +149,6 @@ public sealed class Host
     Task<Color?> AskColour(string title, Color now)
     {
         var result = new TaskCompletionSource<Color?>();
-        static int B(double v) => (int)Math.Round(v * 255);
         questions.Enqueue(($"? {title} (now #{B(now.A):X2}{B(now.R):X2}{B(now.G):X2}{B(now.B):X2}): type a colour like #FF8800, empty = cancel", answer =>
         {
             try
@@ -228,7 +228,7 @@ public sealed class Host
         screen.WriteLine("------------------------------");
         if (loading != null)
             screen.WriteLine($"[Loading: {loading}]");
-        screen.WriteLine($"== {page.Title ?? page.GetType().Name} ==");
+        screen.WriteLine($"== {page.Title ?? page.GetType().Name} ==  [{Colours(page)}]");
         var tools = page.ToolbarItems.Select(tool =>
         {
             usable.Add(_ => tool.Activate());
@@ -239,6 +239,22 @@ public sealed class Host
         foreach (var child in page.LogicalChildren.ToList())
             Walk(child, 0);
     }
+
+    static int B(double v) => (int)Math.Round(v * 255);
+
+    static string Hex(Color colour) => $"#{B(colour.R):X2}{B(colour.G):X2}{B(colour.B):X2}";
+
+    // The Shell's bar when the page is in the Shell, and the page's background: its own, else the first view's down from its content.
+    static string Colours(Page page)
+    {
+        Element up = page;
+        while (up != null && up is not Shell)
+            up = up.Parent;
+        var background = All(page).OfType<VisualElement>().FirstOrDefault(v => v.BackgroundColor.A > 0);
+        return string.Join(", ", new[] { up is Shell shell ? "bar " + Hex(shell.BackgroundColor) : null, background == null ? null : "background " + Hex(background.BackgroundColor) }.Where(c => c != null));
+    }
+
+    static IEnumerable<Element> All(Element element) => element.LogicalChildren.SelectMany(All).Prepend(element);
 
     static string Off(bool enabled) => enabled ? "" : " (disabled)";
 

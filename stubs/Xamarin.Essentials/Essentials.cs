@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
@@ -101,9 +102,10 @@ namespace Xamarin.Essentials
 
     public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted }
 
+    // Grants are remembered across starts, as a phone does; a refusal is asked again next time.
     public static class Permissions
     {
-        static readonly Dictionary<Type, PermissionStatus> Statuses = new();
+        static string GrantedPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Permissions.txt");
 
         public abstract class BasePermission
         {
@@ -113,12 +115,16 @@ namespace Xamarin.Essentials
         {
         }
 
-        public static Task<PermissionStatus> CheckStatusAsync<T>() where T : BasePermission => Task.FromResult(Statuses.GetValueOrDefault(typeof(T)));
+        public static Task<PermissionStatus> CheckStatusAsync<T>() where T : BasePermission =>
+            Task.FromResult(File.Exists(GrantedPath) && File.ReadAllLines(GrantedPath).Contains(typeof(T).Name) ? PermissionStatus.Granted : PermissionStatus.Unknown);
 
         public static async Task<PermissionStatus> RequestAsync<T>() where T : BasePermission
         {
-            var granted = Platform.AskPermission is { } ask && await ask(typeof(T).Name);
-            return Statuses[typeof(T)] = granted ? PermissionStatus.Granted : PermissionStatus.Denied;
+            if (!(Platform.AskPermission is { } ask && await ask(typeof(T).Name)))
+                return PermissionStatus.Denied;
+            Directory.CreateDirectory(Path.GetDirectoryName(GrantedPath));
+            File.AppendAllLines(GrantedPath, new[] { typeof(T).Name });
+            return PermissionStatus.Granted;
         }
     }
 

@@ -159,6 +159,7 @@ namespace GalleryTests
         [Fact]
         public async Task StoragePermissionIsAskedUntilGrantedThenRemembered()
         {
+            using var harness = new AppHarness();
             int asked = 0;
             bool grant = false;
             Platform.AskPermission = permission => Task.FromResult(++asked > 0 && permission == "StorageWrite" && grant);

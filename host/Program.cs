@@ -228,7 +228,8 @@ public sealed class Host
         screen.WriteLine("------------------------------");
         if (loading != null)
             screen.WriteLine($"[Loading: {loading}]");
-        screen.WriteLine($"== {page.Title ?? page.GetType().Name} ==  [{Colours(page)}]");
+        string colours = Colours(page);
+        screen.WriteLine($"== {page.Title ?? page.GetType().Name} =={(colours.Length > 0 ? $"  [{colours}]" : "")}");
         var tools = page.ToolbarItems.Select(tool =>
         {
             usable.Add(_ => tool.Activate());

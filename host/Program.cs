@@ -228,8 +228,7 @@ public sealed class Host
         screen.WriteLine("------------------------------");
         if (loading != null)
             screen.WriteLine($"[Loading: {loading}]");
-        string colours = Colours(page);
-        screen.WriteLine($"== {page.Title ?? page.GetType().Name} =={(colours.Length > 0 ? $"  [{colours}]" : "")}");
+        screen.WriteLine($"== {page.Title ?? page.GetType().Name} =={Colours(page)}");
         var tools = page.ToolbarItems.Select(tool =>
         {
             usable.Add(_ => tool.Activate());
@@ -248,11 +247,15 @@ public sealed class Host
     // The Shell's bar when the page is in the Shell, and the page's background: its own, else the first view's down from its content.
     static string Colours(Page page)
     {
+        var colours = new List<string>();
         Element up = page;
         while (up != null && up is not Shell)
             up = up.Parent;
-        var background = All(page).OfType<VisualElement>().FirstOrDefault(v => v.BackgroundColor.A > 0);
-        return string.Join(", ", new[] { up is Shell shell ? "bar " + Hex(shell.BackgroundColor) : null, background == null ? null : "background " + Hex(background.BackgroundColor) }.Where(c => c != null));
+        if (up is Shell shell)
+            colours.Add("bar " + Hex(shell.BackgroundColor));
+        if (All(page).OfType<VisualElement>().FirstOrDefault(v => v.BackgroundColor.A > 0) is VisualElement background)
+            colours.Add("background " + Hex(background.BackgroundColor));
+        return colours.Count > 0 ? $"  [{string.Join(", ", colours)}]" : "";
     }
 
     static IEnumerable<Element> All(Element element) => element.LogicalChildren.SelectMany(All).Prepend(element);

@@ -122,6 +122,7 @@ namespace GalleryTests
             Assert.True(Until(() => harness.Shown is CustomGalleryPage));
             var carousel = Find<CarouselView>(harness.Shown);
             Assert.Equal(name, harness.Shown.Title);
+            Assert.Equal(blue, harness.Shown.BackgroundColor);
             Assert.Equal(new[] { "Harbour Dawn", "Night Pier", "Tide Pools" }, carousel.RealizedItems.Select(i => ((IAsset)i.BindingContext).Name).OrderBy(n => n));
             Assert.Equal(new[] { false, false, false }, All<Label>(carousel).Select(l => l.IsVisible));
             await harness.Shown.Navigation.PopAsync();

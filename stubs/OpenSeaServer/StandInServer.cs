@@ -140,6 +140,10 @@ namespace OpenSeaServer
                     return Results.NotFound();
                 }
                 var info = data["media"][path];
+                if (info?["status"] != null)
+                {
+                    return Results.StatusCode((int)info["status"]);
+                }
                 string type = (string)info?["type"] ?? TypesByExtension.GetValueOrDefault(Path.GetExtension(name), "application/octet-stream");
                 int width = (int?)info?["w"] ?? (int)data["media_size"][0], height = (int?)info?["h"] ?? (int)data["media_size"][1];
                 return Results.Bytes(MakeMedia(name, type, width, height), type);

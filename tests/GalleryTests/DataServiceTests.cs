@@ -21,18 +21,18 @@ namespace GalleryTests
         {
             var zoo = new Gallery { Name = "Zoo", BackgroundColor = Color.FromHex("#FF8800"), ShowName = true };
             var art = new Gallery { Name = "Art" };
-            await Data.SaveGallery(zoo);
-            await Data.SaveGallery(art);
+            int zooId = await Data.SaveGallery(zoo);
+            int artId = await Data.SaveGallery(art);
             zoo.Name = "Birds";
-            await Data.SaveGallery(zoo);
+            Assert.Equal(zooId, await Data.SaveGallery(zoo));
 
             Assert.Equal(new[] { "Art", "Birds" }, (await Data.GetGalleries()).Select(g => g.Name));
-            var stored = await Data.GetGallery(zoo.Id);
+            var stored = await Data.GetGallery(zooId);
             Assert.Equal("#FFFF8800", stored.ActualBackgroundColor);
             Assert.Equal(Color.FromHex("#FF8800"), stored.BackgroundColor);
             Assert.Equal(1, stored.ActualShowName);
             Assert.True(stored.ShowName);
-            var plain = await Data.GetGallery(art.Id);
+            var plain = await Data.GetGallery(artId);
             Assert.Equal(Color.White, plain.BackgroundColor);
             Assert.Equal(0, plain.ActualShowName);
 

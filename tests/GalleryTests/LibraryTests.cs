@@ -44,6 +44,10 @@ namespace GalleryTests
             service.ClearCache(ServerFixture.SampleAddress);
             Assert.NotSame(first, await service.GetAssets(source, 0, SortDirection.Ascending));
             Assert.Equal(requests + 1, StandInServer.Requests.Count);
+
+            // two pages asking for the same query at once both get it
+            var both = await Task.WhenAll(service.GetAssets(source, 1), service.GetAssets(source, 1));
+            Assert.All(both, b => Assert.Equal(6, b.Count));
         }
 
         [Fact]
@@ -57,6 +61,7 @@ namespace GalleryTests
             Assert.IsType<ImageAsset>(sample.Single(a => a.Name == "Mystery Box"));
             Assert.IsType<AudioAsset>(sample.Single(a => a.Name == "Low Hum"));
 
+            // links answering with neither image, audio nor video, with 404, or missing altogether are skipped
             var misc = await service.GetAssets(new Source { EthKey = ServerFixture.MiscAddress }, 0);
             Assert.Equal(new[] { "Plain Film:VideoAsset", "Plain Song:AudioAsset", "Plain Drawing:SvgAsset", "Plain Picture:ImageAsset" }, misc.Select(a => $"{a.Name}:{a.GetType().Name}"));
 

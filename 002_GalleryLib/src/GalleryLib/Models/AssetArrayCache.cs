@@ -21,7 +21,7 @@ namespace GalleryLib.Models
 
         internal void Add(string cacheKey, List<IAsset> value)
         {
-            Data.Add(cacheKey, value);
+            Data[cacheKey] = value;
         }
 
         internal void Clear(string ethKey)

@@ -32,12 +32,11 @@ namespace GalleryLib.Services
         }
         public async Task<int> SaveGallery(Gallery gallery)
         {
-            int id = 0;
             if (gallery.Id == 0)
-                id = await _database.InsertAsync(gallery);
+                await _database.InsertAsync(gallery);
             else
                 await _database.UpdateAsync(gallery);
-            return id;
+            return gallery.Id;
         }
         public async Task<int> DeleteGalleryAsync(Gallery gallery)
         {

@@ -205,7 +205,7 @@ namespace GalleryLib.Services
         private AssetType GetTypeFromAsset(IAsset asset)
         {
             Uri uri = (asset.AnimationUrl == null) ? asset.ImageUrl : asset.AnimationUrl;
-            string uriString = uri.AbsoluteUri.ToLower();
+            string uriString = uri?.AbsoluteUri.ToLower() ?? "";
             AssetType assetType = AssetType.BrokenLink;
             if (asset.AssetContract.Name.Contains("Kitties"))
             {
@@ -227,9 +227,18 @@ namespace GalleryLib.Services
             {
                 assetType = AssetType.Video;
             }
-            else
+            else if (uri != null)
             {
-                HttpWebResponse ContentType = (HttpWebResponse)WebRequest.Create(uri).GetResponse();
+                HttpWebResponse ContentType;
+                try
+                {
+                    ContentType = (HttpWebResponse)WebRequest.Create(uri).GetResponse();
+                }
+                catch (WebException)
+                {
+                    // The link answers with an error or cannot be reached, so it stays a broken link
+                    return assetType;
+                }
 
                 string ct;
                 using (ContentType.GetResponseStream())

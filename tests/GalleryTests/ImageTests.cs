@@ -36,6 +36,11 @@ namespace GalleryTests
             Assert.Equal(255, pixels.GetPixel(190, 140).Alpha);
             Assert.Equal(0, pixels.GetPixel(95, 10).Alpha);
             Assert.Equal(0, pixels.GetPixel(205, 140).Alpha);
+
+            svgImage.SvgSource = new Uri(fern.ImageUrl, "missing.svg");
+
+            using var cleared = SkiaSharp.SKBitmap.FromImage(canvas.Snapshot);
+            Assert.Equal(0, cleared.GetPixel(110, 10).Alpha);
         }
 
         [Fact]
@@ -43,14 +48,16 @@ namespace GalleryTests
         {
             var page = DetailPageFactory.GetPageForAsset(await SampleAsset("Lighthouse"));
             var image = (CachedImage)((StackLayout)((ScrollView)page.Content).Content).Children[0];
+            page.Layout(new Rectangle(0, 0, 360, 640));
 
             for (var waited = 0; image.HeightRequest < 0 && waited < 100; waited++)
             {
                 await Task.Delay(100);
-                page.Layout(new Rectangle(0, 0, 360, 640));
             }
 
             Assert.Equal(360 * 360 / 640.0, image.HeightRequest, 3);
+            page.Layout(new Rectangle(0, 0, 720, 1280));
+            Assert.Equal(720 * 360 / 640.0, image.HeightRequest, 3);
         }
     }
 }

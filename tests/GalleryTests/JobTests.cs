@@ -1,13 +1,18 @@
 // J2-J7: wallet settings, the collection and the asset pages, driven through the app as the host drives it.
 using GalleryApp;
 using GalleryApp.Views;
+using GalleryApp.ViewModels;
 using GalleryApp.Views.DetailPages;
+using GalleryHost;
 using GalleryLib.Models;
 using GalleryLib.Models.Assets;
 using GoogleCast;
 using Microsoft.AppCenter.Analytics;
 using OpenSeaServer;
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -184,7 +189,8 @@ namespace GalleryTests
             await kitty.Navigation.PopAsync();
 
             Button(harness.Shown, "Next").SendClicked();
-            Button(Open(harness, "Harbour Dawn"), "Events").SendClicked();
+            var detail = Open(harness, "Harbour Dawn");
+            Button(detail, "Events").SendClicked();
             var list = Find<ListView>(Assert.IsType<EventsDetailPage>(harness.Shown));
             string Events() => string.Join(", ", list.RealizedItems.Select(c => (Event)c.BindingContext).Select(e => $"{e.EventNumber} {e.EventType}"));
             Assert.True(Until(() => list.RealizedItems.Count == 3));
@@ -195,6 +201,33 @@ namespace GalleryTests
             Assert.True(Until(() => !list.IsRefreshing && list.RealizedItems.Count == 3));
             Assert.Equal("1 Created, 2 Successful, 3 Transfer", Events());
             Assert.Contains(StandInServer.Requests.Skip(requests), r => r.StartsWith("/api/v1/events"));
+
+            // on the host's UI thread: the first load lands there, and a reload that cannot reach the server ends
+            await harness.Shown.Navigation.PopAsync();
+            var ui = new UiContext();
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(ui);
+            Device.MainThread = ui;
+            try
+            {
+                Button(detail, "Events").SendClicked();
+                var threads = new List<int>();
+                ((EventsDetailViewModel)harness.Shown.BindingContext).Events.CollectionChanged += (s, e) => threads.Add(Environment.CurrentManagedThreadId);
+                ui.Pump(() => true);
+                Assert.Equal(Enumerable.Repeat(Environment.CurrentManagedThreadId, 3), threads);
+
+                ServerFixture.PointLibraryAt("http://127.0.0.1:1");
+                var reload = Find<ListView>(harness.Shown);
+                reload.BeginRefresh();
+                ui.Pump(() => true);
+                Assert.False(reload.IsRefreshing);
+            }
+            finally
+            {
+                Device.MainThread = null;
+                SynchronizationContext.SetSynchronizationContext(previous);
+                ServerFixture.PointLibraryAt(Fixture.BaseUrl);
+            }
         }
 
         [Fact]

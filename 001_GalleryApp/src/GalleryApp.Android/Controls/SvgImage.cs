@@ -58,7 +58,18 @@ namespace GalleryApp
                 return;
             }
 
-            using (Stream stream = WebRequest.Create(SvgSource).GetResponse().GetResponseStream())
+            Stream stream;
+            try
+            {
+                stream = WebRequest.Create(SvgSource).GetResponse().GetResponseStream();
+            }
+            catch (WebException)
+            {
+                // The SVG cannot be fetched, so the canvas stays clear
+                return;
+            }
+
+            using (stream)
             {
                 SKSvg svg = new SKSvg();
                 svg.Load(stream);

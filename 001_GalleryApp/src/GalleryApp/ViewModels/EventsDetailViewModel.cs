@@ -1,5 +1,6 @@
 using GalleryApp.ViewModels;
 using GalleryLib.Models;
+using System;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using Xamarin.Forms;
@@ -17,7 +18,7 @@ namespace GalleryApp.ViewModels
 
             System.Threading.Tasks.Task t = System.Threading.Tasks.Task.Run(() =>
             {
-                GetEventsInBGAsync(asset.AssetContract.Address, asset.TokenId);
+                Device.BeginInvokeOnMainThread(() => GetEventsInBGAsync(asset.AssetContract.Address, asset.TokenId));
             }
             );
 
@@ -31,7 +32,16 @@ namespace GalleryApp.ViewModels
 
         protected async void GetEventsInBGAsync(string address, string tokenId)
         {
-            var results = await App.OpenSeaService.GetEventsAsync(address, tokenId);
+            EventsResult results;
+            try
+            {
+                results = await App.OpenSeaService.GetEventsAsync(address, tokenId);
+            }
+            catch (Exception)
+            {
+                IsBusy = false;
+                return;
+            }
 
             var count = 1;
             foreach (var item in results.Events)

@@ -58,6 +58,7 @@ namespace GalleryApp.Views.DetailPages
             double width = (double)e.ImageInformation.OriginalWidth;
             double height = (double)e.ImageInformation.OriginalHeight;
             this.ratio = width / height;
+            OnSizeAllocated(this.Width, this.Height);
         }
     }
 }

@@ -18,8 +18,8 @@ namespace GalleryApp
 
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
         {
-            var vm = (IAsset)item;
-            switch (vm.Type)
+            var asset = (IAsset)item;
+            switch (asset.Type)
             {
                 case AssetType.Image:
                     return ImageTemplate;

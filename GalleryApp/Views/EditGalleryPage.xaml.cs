@@ -74,10 +74,10 @@ namespace GalleryApp.Views
 
         private async void BackColourButton_Clicked(object sender, EventArgs e)
         {
-            var isOk = await ColorPickerDialog.Show(gMain, "Background Color", ViewModel.Gallery.BackgroundColor, ColorSettings);
+            var colour = await ColorPickerDialog.Show(gMain, "Background Color", ViewModel.Gallery.BackgroundColor, ColorSettings);
 
-            ViewModel.Gallery.BackgroundColor = isOk;
-            BackBox.BackgroundColor = isOk;
+            ViewModel.Gallery.BackgroundColor = colour;
+            BackBox.BackgroundColor = colour;
 
 
         }

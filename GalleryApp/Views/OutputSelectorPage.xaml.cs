@@ -19,7 +19,7 @@ namespace GalleryApp.Views
 
         public event EventHandler OutputChosen;
 
-        protected virtual void OnSomethingChosen(OutputSelectionArgs e)
+        protected virtual void OnOutputChosen(OutputSelectionArgs e)
         {
             OutputChosen?.Invoke(this, e);
         }
@@ -43,7 +43,7 @@ namespace GalleryApp.Views
 
         private void DoneButton_Clicked(object sender, EventArgs e)
         {
-            OnSomethingChosen(new OutputSelectionArgs
+            OnOutputChosen(new OutputSelectionArgs
             {
                 Chromecast = OutputsCollectionView.SelectedItem as Receiver,
             });

@@ -66,10 +66,10 @@ namespace GalleryLib.Services
             AssetsResult resultObject = new AssetsResult();
             if (source.Combos.Count > 0)
             {
-                foreach (var cTok in source.Combos)
+                foreach (var combo in source.Combos)
                 {
-                    paramString += $"asset_contract_addresses={cTok.ContractAddress}&";
-                    paramString += $"token_ids={cTok.TokenId}&";
+                    paramString += $"asset_contract_addresses={combo.ContractAddress}&";
+                    paramString += $"token_ids={combo.TokenId}&";
                     haveData = true;
                 }
             }
@@ -132,7 +132,7 @@ namespace GalleryLib.Services
                                 cryptokitty.Secret = a.Traits.Count(t => t.TraitType.Equals(SecretTrait)) > 0 ? a.Traits.Where(t => t.TraitType.Equals(SecretTrait)).FirstOrDefault().Value : "";
                                 cryptokitty.BaseColour = a.Traits.Count(t => t.TraitType.Equals(BaseColourTrait)) > 0 ? a.Traits.Where(t => t.TraitType.Equals(BaseColourTrait)).FirstOrDefault().Value : "";
                                 cryptokitty.AccentColour = a.Traits.Count(t => t.TraitType.Equals(AccentColourTrait)) > 0 ? a.Traits.Where(t => t.TraitType.Equals(AccentColourTrait)).FirstOrDefault().Value : "";
-                                cryptokitty.HilightColour = a.Traits.Count(t => t.TraitType.Equals(HighlightColourTrait)) > 0 ? a.Traits.Where(t => t.TraitType.Equals(HighlightColourTrait)).FirstOrDefault().Value : "";
+                                cryptokitty.HighlightColour = a.Traits.Count(t => t.TraitType.Equals(HighlightColourTrait)) > 0 ? a.Traits.Where(t => t.TraitType.Equals(HighlightColourTrait)).FirstOrDefault().Value : "";
                                 processedResults.Add(cryptokitty);
                                 break;
                             case AssetType.Image:
@@ -229,10 +229,10 @@ namespace GalleryLib.Services
             }
             else if (uri != null)
             {
-                HttpWebResponse ContentType;
+                HttpWebResponse response;
                 try
                 {
-                    ContentType = (HttpWebResponse)WebRequest.Create(uri).GetResponse();
+                    response = (HttpWebResponse)WebRequest.Create(uri).GetResponse();
                 }
                 catch (WebException)
                 {
@@ -240,16 +240,16 @@ namespace GalleryLib.Services
                     return assetType;
                 }
 
-                string ct;
-                using (ContentType.GetResponseStream())
+                string contentType;
+                using (response.GetResponseStream())
                 {
-                    ct = (ContentType.Headers["Content-type"]);
+                    contentType = response.Headers["Content-type"];
                 }
-                ContentType.Close();
-                if (ct.Contains("svg")) { assetType = AssetType.SVG; }
-                else if (ct.Contains("image")) { assetType = AssetType.Image; }
-                else if (ct.Contains("audio")) { assetType = AssetType.Audio; }
-                else if (ct.Contains("video")) { assetType = AssetType.Video; }
+                response.Close();
+                if (contentType.Contains("svg")) { assetType = AssetType.SVG; }
+                else if (contentType.Contains("image")) { assetType = AssetType.Image; }
+                else if (contentType.Contains("audio")) { assetType = AssetType.Audio; }
+                else if (contentType.Contains("video")) { assetType = AssetType.Video; }
             }
             return assetType;
         }

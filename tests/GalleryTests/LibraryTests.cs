@@ -66,7 +66,7 @@ namespace GalleryTests
             Assert.Equal(new[] { "Plain Film:VideoAsset", "Plain Song:AudioAsset", "Plain Drawing:SvgAsset", "Plain Picture:ImageAsset" }, misc.Select(a => $"{a.Name}:{a.GetType().Name}"));
 
             var kitty = (CryptokittiesAsset)sample.Single(a => a.TokenId == "1001");
-            Assert.Equal(("coral", 3, false, "swift", "tigerpunk", "royalpurple", "wild_c"), (kitty.EyeColour, kitty.Generation, kitty.IsVirgin, kitty.CooldownTimer, kitty.Pattern, kitty.HilightColour, kitty.Secret));
+            Assert.Equal(("coral", 3, false, "swift", "tigerpunk", "royalpurple", "wild_c"), (kitty.EyeColour, kitty.Generation, kitty.IsVirgin, kitty.CooldownTimer, kitty.Pattern, kitty.HighlightColour, kitty.Secret));
             var stray = (CryptokittiesAsset)sample.Single(a => a.TokenId == "1006");
             Assert.Equal((true, 0, "gold"), (stray.IsVirgin, stray.Generation, stray.EyeColour));
         }

@@ -24,7 +24,7 @@ namespace GalleryApp.Views.DetailPages
             {
                 ChromecastViewModel = value;
 
-                ViewModel.ShowOutputScreen += C_ShowOutputsScreen;
+                ViewModel.ShowOutputScreen += ViewModel_ShowOutputScreen;
 
                 if (App.Devices.Count == 0)
                 {
@@ -43,7 +43,7 @@ namespace GalleryApp.Views.DetailPages
             InitializeComponent();
         }
 
-        private void C_ShowOutputsScreen(object sender, EventArgs e)
+        private void ViewModel_ShowOutputScreen(object sender, EventArgs e)
         {
             OutputSelectorPage = new OutputSelectorPage();
             OutputSelectorPage.OutputChosen += OutputSelectorPage_OutputChosen;

@@ -54,7 +54,7 @@ namespace GalleryLib.Models.Assets
         public string EyeShape { get; set; }
         public string BaseColour { get; set; }
         public string AccentColour { get; set; }
-        public string HilightColour { get; set; }
+        public string HighlightColour { get; set; }
         public string Secret { get; set; }
 
         private static Logger Logger = LogManager.GetCurrentClassLogger();

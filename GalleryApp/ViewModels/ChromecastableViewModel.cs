@@ -31,7 +31,7 @@ namespace GalleryApp.ViewModels
         {
             System.Console.WriteLine("Started locating chromecasts!");
             var locator = new DeviceLocator();
-            App.Devices = new ObservableCollection<IReceiver>(new ObservableCollection<IReceiver>(await locator.FindReceiversAsync()));
+            App.Devices = new ObservableCollection<IReceiver>(await locator.FindReceiversAsync());
             if (App.Devices.Count == 0)
             {
                 System.Console.WriteLine("No chromecasts found");

@@ -16,7 +16,7 @@ namespace GalleryApp.ViewModels
         {
             Title = "Events";
 
-            System.Threading.Tasks.Task t = System.Threading.Tasks.Task.Run(() =>
+            System.Threading.Tasks.Task.Run(() =>
             {
                 Device.BeginInvokeOnMainThread(() => GetEventsInBGAsync(asset.AssetContract.Address, asset.TokenId));
             }

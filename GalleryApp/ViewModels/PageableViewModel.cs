@@ -37,7 +37,7 @@ namespace GalleryApp.ViewModels
         }
 
 
-        public bool IsNextEnabled { get => Assets.Count == 20; }
+        public bool IsNextEnabled { get => Assets.Count == OpenSeaService.ItemsPerPage; }
         public bool IsPrevEnabled { get => PageNumber > 0; }
 
         public event EventHandler PageLoaded;
@@ -125,8 +125,7 @@ namespace GalleryApp.ViewModels
                 Assets.Clear();
                 foreach (var item in pageOfAssets)
                 {
-                    var x = (BaseAsset)item;
-                    Assets.Add(x);
+                    Assets.Add((BaseAsset)item);
                 }
                 OnPropertyChanged("IsNextEnabled");
                 OnPropertyChanged("IsPrevEnabled");

@@ -24,7 +24,7 @@ namespace GalleryApp.Views
 
             MessagingCenter.Subscribe<SettingsPage>(this, "Refresh", (sender) =>
             {
-                (BindingContext as PageableViewModel).ExecuteLoadItemsCommand();
+                ViewModel.ExecuteLoadItemsCommand();
             });
         }
 

@@ -106,7 +106,7 @@ namespace GalleryApp.Views
                 var gallery = button.CommandParameter as Gallery;
                 await App.DataService.DeleteGalleryAssets(gallery.Id);
 
-                await App.DataService.DeleteGalleryAsync(button.CommandParameter as Gallery);
+                await App.DataService.DeleteGalleryAsync(gallery);
 
                 await Refresh();
             }

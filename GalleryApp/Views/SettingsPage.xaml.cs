@@ -6,7 +6,6 @@ using Xamarin.Essentials;
 using System.ComponentModel;
 using GalleryApp.ViewModels;
 using NLog;
-using System.Windows.Input;
 
 namespace GalleryApp.Views
 {
@@ -28,7 +27,7 @@ namespace GalleryApp.Views
             this.ToolbarItems.Add(new ToolbarItem
 			{
 				Text = "Done",
-				Command = (ICommand)new Command(() => this.SaveButton_ClickedAsync(this, EventArgs.Empty))
+				Command = new Command(() => this.SaveButton_ClickedAsync(this, EventArgs.Empty))
 			});
 		}
         protected virtual void OnUserSaved(EventArgs e)
@@ -51,7 +50,7 @@ namespace GalleryApp.Views
 
 				await Shell.Current.Navigation.PopModalAsync();
 				Shell.Current.FlyoutIsPresented = false;
-				Shell.Current.CurrentItem =(ShellItem)Shell.Current.Items[0].Items[0];
+				Shell.Current.CurrentItem = Shell.Current.Items[0].Items[0];
 				somethingChanged = false;
 				MessagingCenter.Send<SettingsPage>(this, "Refresh");
 			}

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
-using CryptokittiesAsset = GalleryLib.Models.Assets.CryptokittiesAsset;
 
 namespace GalleryLib.Services
 {

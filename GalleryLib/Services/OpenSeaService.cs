@@ -8,7 +8,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
-using CryptokittiesAsset = GalleryLib.Models.Assets.CryptokittiesAsset;
 
 namespace GalleryLib.Services
 {
@@ -109,7 +108,7 @@ namespace GalleryLib.Services
                         switch (type)
                         {
                             case AssetType.Cryptokitties:
-                                var cryptokitty = new GalleryLib.Models.Assets.CryptokittiesAsset()
+                                var cryptokitty = new CryptokittiesAsset()
                                 {
                                     AssetContract = a.AssetContract,
                                     Name = string.IsNullOrEmpty(a.Name) ? "No Name" : a.Name,

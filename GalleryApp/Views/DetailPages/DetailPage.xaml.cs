@@ -55,8 +55,8 @@ namespace GalleryApp.Views.DetailPages
 
         protected void CachedImage_Success(object sender, FFImageLoading.Forms.CachedImageEvents.SuccessEventArgs e)
         {
-            double width = (double)e.ImageInformation.OriginalWidth;
-            double height = (double)e.ImageInformation.OriginalHeight;
+            double width = e.ImageInformation.OriginalWidth;
+            double height = e.ImageInformation.OriginalHeight;
             this.ratio = width / height;
             OnSizeAllocated(this.Width, this.Height);
         }

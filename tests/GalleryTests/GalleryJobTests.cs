@@ -1,4 +1,4 @@
-// J8-J11: the market, custom galleries, flyout links and the storage permission, driven through the app as the host drives it.
+// The market, custom galleries, flyout links and the storage permission, driven through the app as the host drives it.
 using Amporis.Xamarin.Forms.ColorPicker;
 using GalleryApp;
 using GalleryApp.Views;

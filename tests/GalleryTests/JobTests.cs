@@ -1,4 +1,4 @@
-// J2-J7: wallet settings, the collection and the asset pages, driven through the app as the host drives it.
+// Wallet settings, the collection and the asset pages, driven through the app as the host drives it.
 using GalleryApp;
 using GalleryApp.Views;
 using GalleryApp.ViewModels;

@@ -358,7 +358,7 @@ namespace Xamarin.Forms
     {
         public static ImageSource FromFile(string file) => new FileImageSource { File = file };
 
-        public static ImageSource FromUri(Uri uri) => uri == null ? null : new UriImageSource { Uri = uri };
+        public static ImageSource FromUri(Uri uri) => uri.IsAbsoluteUri ? new UriImageSource { Uri = uri } : throw new ArgumentException("uri is relative");
 
         public static implicit operator ImageSource(string source) => Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme.StartsWith("http") ? FromUri(uri) : FromFile(source);
 

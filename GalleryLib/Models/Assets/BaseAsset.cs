@@ -25,7 +25,7 @@ namespace GalleryLib.Models.Assets
         [JsonProperty("external_link")]
         public string ExternalLink { get; set; }
         public ImageSource DisplayImageSmall => ImageThumbnailUrl != null ? (ImageSource)ImageThumbnailUrl : ImagePreviewUrl != null ? (ImageSource)ImagePreviewUrl : ImageUrl;
-        public ImageSource DisplayImageMedium => ImageSource.FromUri(ImageUrl == null ? ImageThumbnailUrl : ImageUrl);
+        public ImageSource DisplayImageMedium => ImageUrl != null ? (ImageSource)ImageUrl : ImageThumbnailUrl;
         public ImageSource DisplayImageLarge => ImageOriginalUrl != null ? (ImageSource)ImageOriginalUrl : ImageUrl;
         [JsonProperty("image_original_url")]
         public Uri ImageOriginalUrl { get; set; }

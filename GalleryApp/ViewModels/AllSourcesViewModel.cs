@@ -127,7 +127,7 @@ namespace GalleryApp.ViewModels
             this.Sources.Add(new Source()
             {
                 Name = "KnownOrigin",
-                Description = "Async Art is a new art movement built on the blockchain. Create, collect, and trade programmable art: digital paintings split into \"Layers\", which you can use to affect the overall image",
+                Description = "KnownOrigin is a marketplace to discover, collect and sell rare, limited edition digital artwork by artists from around the world.",
                 Logo = new Uri("https://pbs.twimg.com/profile_images/980939084637048833/Hr3WdoK4_400x400.jpg"),
                 DappAddress = "knownorigin.io",
                 IsW3WebSite = true

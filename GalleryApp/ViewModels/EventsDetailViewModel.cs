@@ -1,3 +1,4 @@
+using Acr.UserDialogs;
 using GalleryApp.ViewModels;
 using GalleryLib.Models;
 using System;
@@ -40,6 +41,12 @@ namespace GalleryApp.ViewModels
             catch (Exception)
             {
                 IsBusy = false;
+                UserDialogs.Instance.Alert(new AlertConfig
+                {
+                    Message = "Trouble getting the events from OpenSea.  Please try again later.",
+                    OkText = "OK",
+                    Title = "Error"
+                });
                 return;
             }
 

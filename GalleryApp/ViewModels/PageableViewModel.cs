@@ -156,6 +156,12 @@ namespace GalleryApp.ViewModels
             }
             catch (Exception)
             {
+                UserDialogs.Instance.Alert(new AlertConfig
+                {
+                    Message = "Trouble reading the data from OpenSea.  Please report this to support and try again later.",
+                    OkText = "OK",
+                    Title = "Error"
+                });
             }
             finally
             {

@@ -38,7 +38,7 @@ namespace GalleryApp.Views
         async void SaveButton_ClickedAsync(object sender, EventArgs e)
 		{
 			Logger.Info("SettingsPage.SaveButton_ClickedAsync");
-			if(TxtAddress.Text == null) {
+			if(string.IsNullOrWhiteSpace(TxtAddress.Text)) {
 				await DisplayAlert("Error", "You must specify an Ethereum address", "Ok");
 			}else if(TxtAddress.Text.ToLower().EndsWith(".eth")) {
 				await DisplayAlert("Error", "We do not currently support .eth style addresses", "Ok");
@@ -53,6 +53,8 @@ namespace GalleryApp.Views
 				Shell.Current.CurrentItem = Shell.Current.Items[0].Items[0];
 				somethingChanged = false;
 				MessagingCenter.Send<SettingsPage>(this, "Refresh");
+			}else {
+				await Shell.Current.Navigation.PopModalAsync();
 			}
 		}
 

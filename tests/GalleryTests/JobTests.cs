@@ -55,9 +55,11 @@ namespace GalleryTests
 
             address.Text = null;
             done.Activate();
+            address.Text = "  ";
+            done.Activate();
             address.Text = "vitalik.eth";
             done.Activate();
-            Assert.Equal(new[] { "Error: You must specify an Ethereum address", "Error: We do not currently support .eth style addresses" }, harness.Alerts.Where(a => a.StartsWith("Error")));
+            Assert.Equal(new[] { "Error: You must specify an Ethereum address", "Error: You must specify an Ethereum address", "Error: We do not currently support .eth style addresses" }, harness.Alerts.Where(a => a.StartsWith("Error")));
             Assert.Same(settings, harness.Shown);
 
             Assert.Contains(All<Label>(settings), l => l.Text == "1.0.0");
@@ -83,6 +85,10 @@ namespace GalleryTests
             Assert.Same(shell.Items[0].Items[0], shell.Items[0].CurrentItem);
             Assert.True(Until(() => Find<CollectionView>(collection).RealizedItems.Count == 20));
             Assert.Equal(ServerFixture.SampleAddress, Preferences.Get("UserAddress", ""));
+            shell.Items.OfType<MenuShellItem>().Single(m => m.Title == "Wallet Settings").MenuItem.Activate();
+            Assert.Same(settings, harness.Shown);
+            done.Activate();
+            Assert.Same(collection, harness.Shown);
             App.MySource.EthKey = "";
             _ = new App();
             Assert.Equal(ServerFixture.SampleAddress, App.MySource.EthKey);
@@ -118,7 +124,10 @@ namespace GalleryTests
                 Assert.True(Until(() => harness.Alerts.Any(a => a.StartsWith("Error: Trouble contacting OpenSea")) && !refresh.IsRefreshing));
                 ServerFixture.PointLibraryAt("http://127.0.0.1:1");
                 refresh.IsRefreshing = true;
-                Assert.True(Until(() => harness.Alerts.Any(a => a.StartsWith("Error: Internet not available"))));
+                Assert.True(Until(() => harness.Alerts.Any(a => a.StartsWith("Error: Internet not available")) && !refresh.IsRefreshing));
+                ServerFixture.PointLibraryAt(Fixture.BaseUrl + "/rss/search?q=");
+                refresh.IsRefreshing = true;
+                Assert.True(Until(() => harness.Alerts.Any(a => a.StartsWith("Error: Trouble reading the data from OpenSea"))));
             }
             finally
             {
@@ -202,7 +211,7 @@ namespace GalleryTests
             Assert.Equal("1 Created, 2 Successful, 3 Transfer", Events());
             Assert.Contains(StandInServer.Requests.Skip(requests), r => r.StartsWith("/api/v1/events"));
 
-            // on the host's UI thread: the first load lands there, and a reload that cannot reach the server ends
+            // on the host's UI thread: the first load lands there, and a reload that cannot reach the server ends, with an alert
             await harness.Shown.Navigation.PopAsync();
             var ui = new UiContext();
             var previous = SynchronizationContext.Current;
@@ -221,6 +230,7 @@ namespace GalleryTests
                 reload.BeginRefresh();
                 ui.Pump(() => true);
                 Assert.False(reload.IsRefreshing);
+                Assert.Contains("Error: Trouble getting the events from OpenSea.  Please try again later.", harness.Alerts);
             }
             finally
             {

@@ -41,6 +41,7 @@ namespace GalleryTests
             shell.CurrentItem = shell.Items[0].Items[2];
             Device.RuntimePlatform = "Tests";
             var market = Assert.IsType<AllSourcesPage>(harness.Shown);
+            Assert.Equal(10, Find<CollectionView>(market).RealizedItems.Count);
             Assert.Equal(10, Find<CollectionView>(market).RealizedItems.Select(i => ((Source)i.BindingContext).Description).Distinct().Count());
             Assert.Equal(App.AndroidAdvertisingId, Find<MTAdView>(market).AdsId);
 
